@@ -1,0 +1,11 @@
+namespace MivaDex.PrinterUtility
+{
+	#region Change Requested Functionality
+	internal interface IChangeTracker
+	{
+		bool IsChanged { get; set; }
+		void SetRollbackPoint();
+		void Rollback();
+	}
+	#endregion
+}

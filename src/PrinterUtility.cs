@@ -1,0 +1,9 @@
+namespace MivaDex.PrinterUtility
+{
+    #region --- Delegate ---
+    #region RunRemoteConfigReqeustedEventHandler delegate
+    internal delegate void RunRemoteConfigReqeustedEventHandler();
+    #endregion
+
+    #endregion
+}
