@@ -4,7 +4,7 @@ namespace MivaDex.PrinterUtility
 {
 	#region Help Requested Functionality
 
-	internal delegate void LaunchHelpRequestedEventHandler();
+	internal delegate void LaunchHelpRequestedEventHandler(string helpFilePath);
 
 	internal interface IHelpLauncher
 	{

@@ -7,7 +7,7 @@ namespace MivaDex.PrinterUtility
 	#region Main Form
 	internal delegate void MainWindowLoadedEventHandler();
 
-	internal delegate void LoadConnectionRequestedEventHandler(int selectionIndex);
+	internal delegate void LoadConnectionRequestedEventHandler(string name);
 
 	internal delegate void ChangeConnectionRequestedEventHandler();
 
@@ -23,7 +23,7 @@ namespace MivaDex.PrinterUtility
 
 	internal delegate void HelpRequestedEventHandler();
 
-	internal delegate void ReturnToDashboardRequestedEventHandler();
+	internal delegate void ReturnToDashboardRequestedEventHandler(MainFormDisplaying displaying);
 
 	internal delegate void ChangeTSP650IILogoStoreModeEventHandler();
 

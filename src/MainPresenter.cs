@@ -29,13 +29,9 @@ using MivaDex.Helpers.WizardControl;
 using MivaDex.PrinterUtility.PrinterConnectionWizard;
 using MivaDex.PrinterUtility.PrinterUtilityFn;
 using MivaDex.StarCommandManager;
-using MivaDex.StarCommandManager.Command;
 using MivaDex.StarCommandManager.CommandParser;
 using MivaDex.StarConfigurationFormatHelpers;
 using MivaDex.StarIO10;
-using MivaDex.StarIO10.Desktop;
-using MivaDex.StarIO10Helpers;
-using MivaDex.UACHelper;
 using InterfaceType = MivaDex.PrinterUtility.PrinterUtilityFn.InterfaceType;
 
 namespace MivaDex.PrinterUtility
@@ -956,7 +952,7 @@ namespace MivaDex.PrinterUtility
                     try
                     {
                         client.Headers[HttpRequestHeader.ContentType] = "application/json";
-                        string url = "https://firmware-info.example/FirmwareFileInfoList?model=";
+                        string url = System.Configuration.ConfigurationManager.AppSettings["FirmwareInfoUrl"] + "FirmwareFileInfoList?model=";
                         url += model;
                         url += "&password=latest";
                         string jsonoutput = client.DownloadString(url);
@@ -1231,7 +1227,7 @@ namespace MivaDex.PrinterUtility
 
             titles[0] = Properties.Resources.String_PrinterUtility_HelpTitle;
             versions[0] = Assembly.GetExecutingAssembly().GetName().Version;
-            helpfiles[0] = baseUrl + "PrinterUtility\\index.htm";
+            helpfiles[0] = Path.Combine(baseUrl, "PrinterUtility", "index.htm");
 
             for (int i = 0; i < printerUtilityFns.Length; i++)
             {
@@ -1306,7 +1302,7 @@ namespace MivaDex.PrinterUtility
             try
             {
                 string path;
-                path = Application.StartupPath + "\\RemoteConfigSetting.exe";
+                path = Path.Combine(Application.StartupPath, "RemoteConfigSetting.exe");
 
                 string arg;
                 arg = "/PortName \"" + activePrinterConnection.PortName.Replace("\"", "\\\"") + "\" " + "/PortSettings \"" + activePrinterConnection.PortSettings.Replace("\"", "\\\"") + "\" " + "/Timeout " + "5000";
@@ -1835,7 +1831,7 @@ namespace MivaDex.PrinterUtility
 
             while (uiCulture != CultureInfo.InvariantCulture)
             {
-                basePath = applicationDirectoryPath + @"\" + uiCulture.Name + @"\";
+                basePath = Path.Combine(applicationDirectoryPath, uiCulture.Name) + Path.DirectorySeparatorChar;
 
                 if (Directory.Exists(basePath))
                 {
@@ -1849,7 +1845,7 @@ namespace MivaDex.PrinterUtility
 
             if (basePath == null)
             {
-                basePath = applicationDirectoryPath + @"\en" + @"\";
+                basePath = Path.Combine(applicationDirectoryPath, "en") + Path.DirectorySeparatorChar;
             }
 
             return basePath;
