@@ -34,6 +34,11 @@ namespace MivaDex.Helpers.WizardControl
         public Wizard(bool allowCancellation, params Control[] pages)
         {
             this.pages = pages;
+            foreach (var page in pages)
+            {
+                page.Dock = DockStyle.Fill;
+            }
+            pageHost.Controls.AddRange(pages);
             var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 35, FlowDirection = FlowDirection.RightToLeft };
             buttons.Controls.AddRange(new Control[] { cancel, done, next, back });
             cancel.Visible = allowCancellation;
@@ -51,9 +56,10 @@ namespace MivaDex.Helpers.WizardControl
         public void ShowPage(int page)
         {
             index = page;
-            pageHost.Controls.Clear();
-            pages[page].Dock = DockStyle.Fill;
-            pageHost.Controls.Add(pages[page]);
+            for (int i = 0; i < pages.Length; i++)
+            {
+                pages[i].Visible = i == page;
+            }
             back.Enabled = page > 0;
             next.Visible = page < pages.Length - 1;
             done.Visible = page == pages.Length - 1;
