@@ -13,7 +13,7 @@ namespace MivaDex.PrinterUtility
 		internal readonly ComboBox connectionList = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Bounds = new Rectangle(10, 8, 300, 24) };
 		internal readonly PictureBox printerPicture = new PictureBox { Bounds = new Rectangle(10, 40, 96, 96), SizeMode = PictureBoxSizeMode.Zoom };
 		internal readonly PictureBox smcsPicture = new PictureBox { Bounds = new Rectangle(560, 8, 48, 48), Visible = false };
-		internal readonly Label connectionLabel = new Label { Bounds = new Rectangle(115, 40, 440, 96) };
+		internal readonly Label connectionLabel = new Label { Bounds = new Rectangle(115, 40, 440, 74) };
 		internal readonly LinkLabel maintenanceLink = new LinkLabel { Bounds = new Rectangle(320, 12, 300, 20), Visible = false };
 		internal readonly Button changeButton = new Button { Text = "Change...", Bounds = new Rectangle(560, 60, 110, 24) };
 		internal readonly Button saveButton = new Button { Text = "Save...", Bounds = new Rectangle(560, 88, 110, 24) };

@@ -58,6 +58,8 @@ namespace MivaDex.Helpers.InputBox
                 {
                     buttonPanel.Controls.Add(new Button { Text = result.ToString(), DialogResult = result });
                 }
+                form.AcceptButton = (IButtonControl)buttonPanel.Controls[results.Length - 1];
+                form.CancelButton = (IButtonControl)buttonPanel.Controls[0];
                 form.Controls.AddRange(new Control[] { new Label { Text = prompt, Bounds = new Rectangle(10, 10, 380, 20) }, box, buttonPanel });
                 var answer = form.ShowDialog();
                 text = box.Text;
@@ -194,8 +196,9 @@ namespace MivaDex.Helpers
                 {
                     notes.AppendText(message.Text + System.Environment.NewLine);
                 }
-                form.Controls.Add(table);
-                form.Controls.Add(notes);
+                var ok = new Button { Text = "OK", Dock = DockStyle.Bottom, DialogResult = DialogResult.OK };
+                form.AcceptButton = form.CancelButton = ok;
+                form.Controls.AddRange(new Control[] { table, notes, ok });
                 form.ShowDialog(owner);
             }
         }
