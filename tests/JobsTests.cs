@@ -34,7 +34,18 @@ namespace PrinterUtility.Tests
                 var mainForm = harness.Start();
                 mainForm.WindowState = FormWindowState.Minimized;
                 new ShowWindowListener(mainForm).StartListening();
-                Thread.Sleep(500);
+                for (int i = 0; i < 100; i++)
+                {
+                    try
+                    {
+                        new System.Net.Sockets.TcpClient("127.0.0.1", 20801).Close();
+                        break;
+                    }
+                    catch (System.Net.Sockets.SocketException)
+                    {
+                        Thread.Sleep(50);
+                    }
+                }
                 typeof(MainForm).Assembly.EntryPoint.Invoke(null, new object[] { new string[] { } });
                 for (int i = 0; i < 100 && mainForm.WindowState == FormWindowState.Minimized; i++)
                 {
