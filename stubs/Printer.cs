@@ -74,7 +74,11 @@ namespace MivaDex.StarIO
 
         internal bool HasError
         {
-            get { return new[] { "HasError", "PaperEmpty", "CoverOpen" }.Any(key => Values.TryGetValue(key, out var value) && value == "true"); }
+            get
+            {
+                var values = Values;
+                return new[] { "HasError", "PaperEmpty", "CoverOpen" }.Any(key => values.TryGetValue(key, out var value) && value == "true");
+            }
         }
 
         // Sets each writable property of target from the key of its name: true/false, a number or an enum member.

@@ -71,8 +71,9 @@ namespace PrinterUtility.Tests
 
         public static string[] Stored()
         {
-            return new MivaDex.Helpers.Registry.RegistryPlumber(@"Software\PrinterUtilityTests").GetSubKeyNames(@"MivaDex\PrinterUtility\Connections")
-                .Select(key => new MivaDex.Helpers.Registry.RegistryPlumber(@"Software\PrinterUtilityTests").GetValue(@"MivaDex\PrinterUtility\Connections\" + key, "Name")).OrderBy(name => name).ToArray();
+            var plumber = MivaDex.Helpers.Registry.Factory.I.New_RegistryPlumber();
+            return plumber.GetSubKeyNames(@"MivaDex\PrinterUtility\Connections")
+                .Select(key => plumber.GetValue(@"MivaDex\PrinterUtility\Connections\" + key, "Name")).OrderBy(name => name).ToArray();
         }
 
         public static T Find<T>(Control parent, string name) where T : Control
