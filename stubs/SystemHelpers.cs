@@ -79,9 +79,12 @@ namespace MivaDex.Helpers.Process
 
     class ProcessStarter : IProcessStarter
     {
+        // Shell verbs are Windows'; elsewhere the desktop's opener, xdg-open, opens the file.
         public IProcess DoFileVerb(string filePath, string verb, string workingDirectory)
         {
-            var info = new System.Diagnostics.ProcessStartInfo(filePath) { Verb = verb, UseShellExecute = true, WorkingDirectory = workingDirectory };
+            var info = Environment.OSVersion.Platform == PlatformID.Win32NT
+                ? new System.Diagnostics.ProcessStartInfo(filePath) { Verb = verb, UseShellExecute = true, WorkingDirectory = workingDirectory }
+                : new System.Diagnostics.ProcessStartInfo("xdg-open", "\"" + filePath + "\"") { UseShellExecute = false, WorkingDirectory = workingDirectory };
             var process = System.Diagnostics.Process.Start(info);
             return process == null ? null : new StartedProcess(process);
         }

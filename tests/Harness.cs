@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using MivaDex.Helpers;
 using MivaDex.Helpers.InputBox;
 using MivaDex.Helpers.MsgBox;
-using MivaDex.Helpers.Process;
 using MivaDex.Helpers.ProgressDisplay;
 using MivaDex.PrinterUtility;
 using MivaDex.PrinterUtility.PrinterUtilityFn;
@@ -24,7 +23,6 @@ namespace PrinterUtility.Tests
         public readonly Queue<DialogResult> MessageAnswers = new Queue<DialogResult>();
         public readonly Queue<string> Names = new Queue<string>();
         public readonly List<string> DefaultNames = new List<string>();
-        public readonly List<string> OpenedFiles = new List<string>();
         public List<TableItem> StatusRows;
         public List<NotificationMessage> StatusMessages;
         public readonly string Printers = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "printers-" + Guid.NewGuid())).FullName;
@@ -39,7 +37,6 @@ namespace PrinterUtility.Tests
             MivaDex.Helpers.InputBox.Factory.I = new InputBox(this);
             MivaDex.Helpers.ProgressDisplay.Factory.I = new Progress();
             MivaDex.Helpers.Threading.Factory.I = new Synchronous();
-            MivaDex.Helpers.Process.Factory.I = new Opener(this);
             DeviceStatusDisplay.I = new StatusDisplay(this);
         }
 
@@ -169,14 +166,6 @@ namespace PrinterUtility.Tests
             System.Threading.ParameterizedThreadStart start;
             public override MivaDex.Helpers.Threading.IThread New_Thread(System.Threading.ParameterizedThreadStart start) { this.start = start; return this; }
             public void Start(object parameter) { start(parameter); }
-        }
-
-        class Opener : MivaDex.Helpers.Process.Factory, IProcessStarter
-        {
-            readonly Harness harness;
-            public Opener(Harness harness) { this.harness = harness; }
-            public override IProcessStarter New_ProcessStarter() { return this; }
-            public IProcess DoFileVerb(string filePath, string verb, string workingDirectory) { harness.OpenedFiles.Add(filePath); return null; }
         }
 
         class StatusDisplay : DeviceStatusDisplay

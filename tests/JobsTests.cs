@@ -194,22 +194,43 @@ namespace PrinterUtility.Tests
         [Fact]
         public void Job10_Help_ListsProgramAndFunctionsAndOpensHelpFile()
         {
+            string path = Environment.GetEnvironmentVariable("PATH");
             using (var harness = new Harness())
             {
-                harness.Store("Shop", PrinterModel.MCPrint3, "TCP:10.0.0.5");
-                var mainForm = harness.Start();
-                mainForm.helpMenuItem.PerformClick();
-                var launcher = Application.OpenForms.OfType<HelpLauncher>().Single();
-                var list = launcher.Controls.OfType<ListBox>().Single();
-                var open = launcher.Controls.OfType<Button>().Single();
-                Assert.Equal("Printer Utility  1.0.0.0", list.Items[0]);
-                Assert.Equal(new[] { "Logo store  1.0.0.0", "Maintenance  1.0.0.0" }, list.Items.Cast<string>().Skip(1).OrderBy(item => item));
-                open.PerformClick();
-                Assert.EndsWith(Path.Combine("en", "PrinterUtility", "index.htm"), harness.OpenedFiles.Single());
-                list.SelectedIndex = 1;
-                open.PerformClick();
-                Assert.Contains(Resources.String_HelpNotAvailable, harness.Messages);
-                launcher.Dispose();
+                // the desktop's opener, recording the file it is handed
+                string opener = Path.Combine(harness.Printers, "xdg-open"), opened = opener + ".log";
+                File.WriteAllText(opener, "#!/bin/sh\nprintf '%s' \"$1\" > \"$0.log\"\n");
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("chmod", "+x " + opener) { UseShellExecute = false }).WaitForExit();
+                Environment.SetEnvironmentVariable("PATH", harness.Printers);
+                try
+                {
+                    harness.Store("Shop", PrinterModel.MCPrint3, "TCP:10.0.0.5");
+                    var mainForm = harness.Start();
+                    mainForm.helpMenuItem.PerformClick();
+                    var launcher = Application.OpenForms.OfType<HelpLauncher>().Single();
+                    var list = launcher.Controls.OfType<ListBox>().Single();
+                    var open = launcher.Controls.OfType<Button>().Single();
+                    Assert.Equal("Printer Utility  1.0.0.0", list.Items[0]);
+                    Assert.Equal(new[] { "Logo store  1.0.0.0", "Maintenance  1.0.0.0" }, list.Items.Cast<string>().Skip(1).OrderBy(item => item));
+                    open.PerformClick();
+                    for (int i = 0; i < 100 && (File.Exists(opened) == false || new FileInfo(opened).Length == 0); i++)
+                    {
+                        Thread.Sleep(100);
+                    }
+                    Assert.Equal(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "en", "PrinterUtility", "index.htm"), File.ReadAllText(opened));
+                    Assert.Empty(harness.Messages);
+                    File.Delete(opener);
+                    open.PerformClick();
+                    Assert.Equal(new[] { Resources.String_HelpNotShown }, harness.Messages);
+                    list.SelectedIndex = 1;
+                    open.PerformClick();
+                    Assert.Equal(Resources.String_HelpNotAvailable, harness.Messages.Last());
+                    launcher.Dispose();
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("PATH", path);
+                }
             }
         }
 
