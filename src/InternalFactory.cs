@@ -1,3 +1,4 @@
+using System.Linq;
 using MivaDex.Helpers.Printing;
 
 namespace MivaDex.PrinterUtility
@@ -17,8 +18,12 @@ namespace MivaDex.PrinterUtility
 
 		public IManagedPrinterConnection New_PrinterConnection(string name, IMainForm mainForm)
 		{
-			var printerConnection = new PrinterConnection();
-			printerConnection.Save(name);
+			var printerConnection = PrinterConnection.TryGetStoredConnections(mainForm).FirstOrDefault(connection => connection.Name == name);
+			if (printerConnection == null)
+			{
+				printerConnection = new PrinterConnection();
+				printerConnection.Save(name);
+			}
 			return printerConnection;
 		}
 

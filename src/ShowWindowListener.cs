@@ -40,16 +40,30 @@ namespace MivaDex.PrinterUtility
             while (true)
             {
                 Socket sock = myList.AcceptSocket();
-                NetworkStream stream = new NetworkStream(sock);
-                StreamReader sr = new StreamReader(stream);
-                string toShowString = sr.ReadLine();
-                if (toShowString != null && toShowString.ToUpper() == "SHOW")
+                try
                 {
-                    toShow.BringFront();
+                    NetworkStream stream = new NetworkStream(sock);
+                    StreamReader sr = new StreamReader(stream);
+                    string toShowString = sr.ReadLine();
+                    if (toShowString != null && toShowString.ToUpper() == "SHOW")
+                    {
+                        toShow.BringFront();
 
+                    }
+                    sock.Disconnect(false);
                 }
-                sock.Disconnect(false);
-                sock.Close();
+                catch (IOException)
+                {
+                    // the caller reset or dropped the connection
+                }
+                catch (SocketException)
+                {
+                    // the same, found while disconnecting
+                }
+                finally
+                {
+                    sock.Close();
+                }
             }
 
         }

@@ -149,6 +149,21 @@ namespace PrinterUtility.Tests
             }
         }
 
+        // Counts the show requests that reach the main form and hands them on: under Xvfb no window manager minimizes or activates it.
+        public class FrontRecorder : System.Runtime.Remoting.Proxies.RealProxy
+        {
+            readonly IMainForm mainForm;
+            public int BringFronts;
+            public FrontRecorder(IMainForm mainForm) : base(typeof(IMainForm)) { this.mainForm = mainForm; }
+
+            public override System.Runtime.Remoting.Messaging.IMessage Invoke(System.Runtime.Remoting.Messaging.IMessage message)
+            {
+                var call = (System.Runtime.Remoting.Messaging.IMethodCallMessage)message;
+                BringFronts += call.MethodName == nameof(IMainForm.BringFront) ? 1 : 0;
+                return new System.Runtime.Remoting.Messaging.ReturnMessage(call.MethodBase.Invoke(mainForm, call.Args), null, 0, call.LogicalCallContext, call);
+            }
+        }
+
         class Progress : MivaDex.Helpers.ProgressDisplay.Factory, IProgressDisplay
         {
             public override IProgressDisplay New_ProgressDisplay() { return this; }

@@ -33,12 +33,17 @@ namespace PrinterUtility.Tests
             {
                 var mainForm = harness.Start();
                 mainForm.WindowState = FormWindowState.Minimized;
-                new ShowWindowListener(mainForm).StartListening();
+                var recorder = new FrontRecorder(mainForm);
+                new ShowWindowListener((IMainForm)recorder.GetTransparentProxy()).StartListening();
                 for (int i = 0; i < 100; i++)
                 {
                     try
                     {
-                        new System.Net.Sockets.TcpClient("127.0.0.1", 20801).Close();
+                        // A caller that resets its connection must not stop the listener.
+                        var resetting = new System.Net.Sockets.Socket(System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
+                        resetting.Connect("127.0.0.1", 20801);
+                        resetting.LingerState = new System.Net.Sockets.LingerOption(true, 0);
+                        resetting.Close();
                         break;
                     }
                     catch (System.Net.Sockets.SocketException)
@@ -47,11 +52,13 @@ namespace PrinterUtility.Tests
                     }
                 }
                 typeof(MainForm).Assembly.EntryPoint.Invoke(null, new object[] { new string[] { } });
-                for (int i = 0; i < 100 && mainForm.WindowState == FormWindowState.Minimized; i++)
+                for (int i = 0; i < 100 && recorder.BringFronts == 0; i++)
                 {
                     Application.DoEvents();
                     Thread.Sleep(50);
                 }
+                Application.DoEvents();
+                Assert.Equal(1, recorder.BringFronts);
                 Assert.Equal(FormWindowState.Normal, mainForm.WindowState);
             }
         }
