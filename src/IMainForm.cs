@@ -15,7 +15,7 @@ namespace MivaDex.PrinterUtility
 
 	internal delegate void RenameConnectionRequestedEventHandler();
 
-	internal delegate void DeleteConnectionReqeustedEventHandler();
+	internal delegate void DeleteConnectionRequestedEventHandler();
 
 	internal delegate void NewConnectionRequestedEventHandler();
 
@@ -27,7 +27,7 @@ namespace MivaDex.PrinterUtility
 
 	internal delegate void ChangeTSP650IILogoStoreModeEventHandler();
 
-	internal delegate void RunRemoteConfigSettingReqeustedEventHandler();
+	internal delegate void RunRemoteConfigSettingRequestedEventHandler();
 	
 	internal delegate void ChangeMediaTypeRequestedEventHandler();
 
@@ -42,13 +42,13 @@ namespace MivaDex.PrinterUtility
 		void SubscribeChangeConnectionRequestedEvent(ChangeConnectionRequestedEventHandler handler);
 		void SubscribeSaveConnectionRequestedEvent(SaveConnectionRequestedEventHandler handler);
 		void SubscribeRenameConnectionRequestedEvent(RenameConnectionRequestedEventHandler handler);
-		void SubscribeDeleteConnectionRequestedEvent(DeleteConnectionReqeustedEventHandler handler);
+		void SubscribeDeleteConnectionRequestedEvent(DeleteConnectionRequestedEventHandler handler);
 		void SubscribeNewConnectionRequestedEvent(NewConnectionRequestedEventHandler handler);
 		void SubscribeCheckConnectionRequestedEvent(CheckConnectionRequestedEventHandler handler);
 		void SubscribeHelpRequestedEvent(HelpRequestedEventHandler handler);
 		void SubscribeReturnToDashboardRequestedEvent(ReturnToDashboardRequestedEventHandler handler);
 		void SubscribeChangeTSP650IILogoStoreModeEvent(ChangeTSP650IILogoStoreModeEventHandler handler);
-		void SubscribeRunRemoteConfigSettingRequestedEvent(RunRemoteConfigSettingReqeustedEventHandler handler);
+		void SubscribeRunRemoteConfigSettingRequestedEvent(RunRemoteConfigSettingRequestedEventHandler handler);
 		void SubscribeChangeMediaTypeRequestedEventHandler(ChangeMediaTypeRequestedEventHandler handler);
 		void SubscribeClickedMaintenanceLabelEventHandler(ClickedMaintenanceLabelEventHandler handler);
 		void ShowPrinterConnection(Bitmap printerModelImage, string printerModel, string printerEmulation, string interfaceType, string portName, string portSettings, PrinterUtilityFn.LogoStoreStyle logoStoreStyle);
@@ -58,8 +58,8 @@ namespace MivaDex.PrinterUtility
 		void DisplayPrinterConnectionWizard(Control control, bool allowESCClosure);
 		void DisplayUtilityFnSelection(Control[] controls, bool saveConnectionVisible, bool mediaSettingsVisible, MainPresenter.MaintenanceNotificationState maintenanceNotificationState);
 		void DisplayUtilityFn(string title, Control control);
-		void DisplayManubarItems(bool logoStoreStyleSelectableCheckVisible, bool remoteConfigSettingCheckVisible);
-		void DisplaySMCSPixtureBox(bool visible);
+		void DisplayMenubarItems(bool logoStoreStyleSelectableCheckVisible, bool remoteConfigSettingCheckVisible);
+		void DisplaySMCSPictureBox(bool visible);
 		DialogResult ShowMessageBox(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon);
 		void BringFront();
 		FormWindowState TheWindowState { get; set; }

@@ -34,13 +34,13 @@ namespace MivaDex.PrinterUtility
 		ChangeConnectionRequestedEventHandler changeConnectionRequested;
 		SaveConnectionRequestedEventHandler saveConnectionRequested;
 		RenameConnectionRequestedEventHandler renameConnectionRequested;
-		DeleteConnectionReqeustedEventHandler deleteConnectionRequested;
+		DeleteConnectionRequestedEventHandler deleteConnectionRequested;
 		NewConnectionRequestedEventHandler newConnectionRequested;
 		CheckConnectionRequestedEventHandler checkConnectionRequested;
 		HelpRequestedEventHandler helpRequested;
 		ReturnToDashboardRequestedEventHandler returnToDashboardRequested;
 		ChangeTSP650IILogoStoreModeEventHandler changeTSP650IILogoStoreMode;
-		RunRemoteConfigSettingReqeustedEventHandler runRemoteConfigSettingRequested;
+		RunRemoteConfigSettingRequestedEventHandler runRemoteConfigSettingRequested;
 		ChangeMediaTypeRequestedEventHandler changeMediaTypeRequested;
 		ClickedMaintenanceLabelEventHandler clickedMaintenanceLabel;
 
@@ -100,13 +100,13 @@ namespace MivaDex.PrinterUtility
 		public void SubscribeChangeConnectionRequestedEvent(ChangeConnectionRequestedEventHandler handler) { changeConnectionRequested += handler; }
 		public void SubscribeSaveConnectionRequestedEvent(SaveConnectionRequestedEventHandler handler) { saveConnectionRequested += handler; }
 		public void SubscribeRenameConnectionRequestedEvent(RenameConnectionRequestedEventHandler handler) { renameConnectionRequested += handler; }
-		public void SubscribeDeleteConnectionRequestedEvent(DeleteConnectionReqeustedEventHandler handler) { deleteConnectionRequested += handler; }
+		public void SubscribeDeleteConnectionRequestedEvent(DeleteConnectionRequestedEventHandler handler) { deleteConnectionRequested += handler; }
 		public void SubscribeNewConnectionRequestedEvent(NewConnectionRequestedEventHandler handler) { newConnectionRequested += handler; }
 		public void SubscribeCheckConnectionRequestedEvent(CheckConnectionRequestedEventHandler handler) { checkConnectionRequested += handler; }
 		public void SubscribeHelpRequestedEvent(HelpRequestedEventHandler handler) { helpRequested += handler; }
 		public void SubscribeReturnToDashboardRequestedEvent(ReturnToDashboardRequestedEventHandler handler) { returnToDashboardRequested += handler; }
 		public void SubscribeChangeTSP650IILogoStoreModeEvent(ChangeTSP650IILogoStoreModeEventHandler handler) { changeTSP650IILogoStoreMode += handler; }
-		public void SubscribeRunRemoteConfigSettingRequestedEvent(RunRemoteConfigSettingReqeustedEventHandler handler) { runRemoteConfigSettingRequested += handler; }
+		public void SubscribeRunRemoteConfigSettingRequestedEvent(RunRemoteConfigSettingRequestedEventHandler handler) { runRemoteConfigSettingRequested += handler; }
 		public void SubscribeChangeMediaTypeRequestedEventHandler(ChangeMediaTypeRequestedEventHandler handler) { changeMediaTypeRequested += handler; }
 		public void SubscribeClickedMaintenanceLabelEventHandler(ClickedMaintenanceLabelEventHandler handler) { clickedMaintenanceLabel += handler; }
 
@@ -171,13 +171,13 @@ namespace MivaDex.PrinterUtility
 			ShowContent(MainFormDisplaying.Dashboard, title, true, control);
 		}
 
-		public void DisplayManubarItems(bool logoStoreStyleSelectableCheckVisible, bool remoteConfigSettingCheckVisible)
+		public void DisplayMenubarItems(bool logoStoreStyleSelectableCheckVisible, bool remoteConfigSettingCheckVisible)
 		{
 			logoStoreMenuItem.Visible = logoStoreStyleSelectableCheckVisible;
 			remoteConfigMenuItem.Visible = remoteConfigSettingCheckVisible;
 		}
 
-		public void DisplaySMCSPixtureBox(bool visible)
+		public void DisplaySMCSPictureBox(bool visible)
 		{
 			smcsPicture.Visible = visible;
 		}

@@ -130,7 +130,7 @@ namespace MivaDex.PrinterUtility
                             IWindowsPrintingToolbox windowsPrintingToolbox = MivaDex.Helpers.Printing.Factory.I.New_WindowsPrintingToolbox();
                             activePrinterConnection = InternalFactory.I.New_PrinterConnection(windowsPrintingToolbox.GetPrinter(commandLinePrinterName), mainForm);
 
-                            DisplayManubarItems();
+                            DisplayMenubarItems();
 
                             bool found = false;
                             foreach(var existingConnection in printerConnections)
@@ -192,7 +192,7 @@ namespace MivaDex.PrinterUtility
                     activePrinterConnection.TryRegisterAsActiveConnection();
                 }
 
-                DisplayManubarItems();
+                DisplayMenubarItems();
 
                 DisplayConnectionInformation();
 
@@ -215,7 +215,7 @@ namespace MivaDex.PrinterUtility
                 activePrinterConnection = InternalFactory.I.New_PrinterConnection(mainForm);
                 printerConnections.Add(activePrinterConnection);
 
-                mainForm.DisplayManubarItems(false, false);
+                mainForm.DisplayMenubarItems(false, false);
 
                 DisplayConnectionInformation();
 
@@ -294,7 +294,7 @@ namespace MivaDex.PrinterUtility
                         activePrinterConnection.TryRegisterAsActiveConnection();
                     }
 
-                    DisplayManubarItems();
+                    DisplayMenubarItems();
 
                     DisplayConnectionInformation();
 
@@ -310,7 +310,7 @@ namespace MivaDex.PrinterUtility
         {
             printerUtilityFns = new IPrinterUtilityFn[] { };
 
-            mainForm.DisplayManubarItems(false, false);
+            mainForm.DisplayMenubarItems(false, false);
 
             activePrinterConnection.SetRollbackPoint();
 
@@ -321,7 +321,7 @@ namespace MivaDex.PrinterUtility
         {
             printerUtilityFns = new IPrinterUtilityFn[] { };
 
-            mainForm.DisplayManubarItems(false, false);
+            mainForm.DisplayMenubarItems(false, false);
 
             activePrinterConnection.SetRollbackPoint();
 
@@ -470,7 +470,7 @@ namespace MivaDex.PrinterUtility
                     activePrinterConnection.TryRegisterAsActiveConnection();
                 }
 
-                DisplayManubarItems();
+                DisplayMenubarItems();
 
                 DisplayConnectionInformation();
 
@@ -485,7 +485,7 @@ namespace MivaDex.PrinterUtility
                 activePrinterConnection = InternalFactory.I.New_PrinterConnection(mainForm);
                 printerConnections.Add(activePrinterConnection);
 
-                mainForm.DisplayManubarItems(false, false);
+                mainForm.DisplayMenubarItems(false, false);
 
                 DisplayConnectionInformation();
 
@@ -503,7 +503,7 @@ namespace MivaDex.PrinterUtility
             activePrinterConnection = InternalFactory.I.New_PrinterConnection(mainForm);
             printerConnections.Add(activePrinterConnection);
 
-            mainForm.DisplayManubarItems(false, false);
+            mainForm.DisplayMenubarItems(false, false);
 
             DisplayConnectionInformation();
 
@@ -533,12 +533,12 @@ namespace MivaDex.PrinterUtility
                 var res2 = PrinterConnection.InquiryProductSerialNumber(activePrinterConnection.PortName);
                 string productSerialNumber = res2;
 
-                var globalRes = PrinterConnection.InquiryFrimwareInformation(activePrinterConnection.PortName);
+                var globalRes = PrinterConnection.InquiryFirmwareInformation(activePrinterConnection.PortName);
                 string printerModel = globalRes.Name;
                 string firmwareVersion = globalRes.Version;
 
                 // find the interface (list)
-                var printInterfaceList = PrinterConnection.InquiryPrinterInterFaceList(activePrinterConnection.PortName);
+                var printInterfaceList = PrinterConnection.InquiryPrinterInterfaceList(activePrinterConnection.PortName);
 
                 FirmwareInfoDetail latestFW = FetchLatestFW(firmwareVersion, printInterfaceList);
 
@@ -897,7 +897,7 @@ namespace MivaDex.PrinterUtility
             public string BootVersion { get; set; }
         }
 
-        FirmwareInfoDetail FetchLatestFW(string firmwareVersion, List<PrinerInterfaceListInformation> printerInterfaceList)
+        FirmwareInfoDetail FetchLatestFW(string firmwareVersion, List<PrinterInterfaceListInformation> printerInterfaceList)
         {
             string model = string.Empty;
             bool ret = false;
@@ -909,7 +909,7 @@ namespace MivaDex.PrinterUtility
                 if (activePrinterConnection.PrinterModel == PrinterModel.MPOP)
                 {
                     model = "mPOP";
-                    if (0 <= CompareVersions(firmwareVersion, "4.0") && printerInterfaceList.Contains(PrinerInterfaceListInformation.PortC))
+                    if (0 <= CompareVersions(firmwareVersion, "4.0") && printerInterfaceList.Contains(PrinterInterfaceListInformation.PortC))
                     {
                         // CIが接続されているのであれば
                         model = "mPOP_POP10CI";
@@ -1100,7 +1100,7 @@ namespace MivaDex.PrinterUtility
             }
             if (activePrinterConnection.PrinterModel == PrinterModel.BSC20)
             {
-                msg += "\n\n" + Properties.Resources.String_CasDrawer + " : " + (status.DrawerOpenCloseSignal ? Properties.Resources.String_Open : Properties.Resources.String_Closed);
+                msg += "\n\n" + Properties.Resources.String_CashDrawer + " : " + (status.DrawerOpenCloseSignal ? Properties.Resources.String_Open : Properties.Resources.String_Closed);
                 msg += "\n" + Properties.Resources.String_ExternalDevice1 + " : " + (status.Detail.ExternalDevice1Connected.Value ? Properties.Resources.String_Connected : Properties.Resources.String_Disconnected);
                 msg += "\n" + Properties.Resources.String_ExternalDevice2 + " : " + (status.Detail.ExternalDevice2Connected.Value ? Properties.Resources.String_Connected : Properties.Resources.String_Disconnected);
 
@@ -1278,7 +1278,7 @@ namespace MivaDex.PrinterUtility
             }
             else
             {
-                DisplayManubarItems();
+                DisplayMenubarItems();
 
                 DisplayUtilityFnSelection();
             }
@@ -1321,7 +1321,7 @@ namespace MivaDex.PrinterUtility
         {
             IPrinterUtilityFn printerUtilityFn = (IPrinterUtilityFn)fnSelector.Backing;
 
-            mainForm.DisplayManubarItems(false, false);
+            mainForm.DisplayMenubarItems(false, false);
 
             mainForm.DisplayUtilityFn(printerUtilityFn.Title, printerUtilityFn.Display);
         }
@@ -1332,7 +1332,7 @@ namespace MivaDex.PrinterUtility
             {
                 activePrinterConnection.Rollback();
 
-                DisplayManubarItems();
+                DisplayMenubarItems();
 
                 DisplayConnectionInformation();
 
@@ -1350,7 +1350,7 @@ namespace MivaDex.PrinterUtility
                     activePrinterConnection.TryRegisterAsActiveConnection();
                 }
 
-                DisplayManubarItems();
+                DisplayMenubarItems();
 
                 DisplayConnectionInformation();
 
@@ -1365,7 +1365,7 @@ namespace MivaDex.PrinterUtility
             {
                 LoadUtilityFns(GetExcludeDllName());
 
-                DisplayManubarItems();
+                DisplayMenubarItems();
 
                 DisplayUtilityFnSelection();
                 return;
@@ -1402,7 +1402,7 @@ namespace MivaDex.PrinterUtility
                         break;
                 }
 
-                DisplayManubarItems();
+                DisplayMenubarItems();
                 DisplayConnectionInformation();
 
                 LoadUtilityFns(GetExcludeDllName());
@@ -1418,7 +1418,7 @@ namespace MivaDex.PrinterUtility
                 activePrinterConnection.SetMediaInitState(mainForm.Window, true, out response);
             } while (response == DialogResult.Retry);
 
-            DisplayManubarItems();
+            DisplayMenubarItems();
 
             DisplayConnectionInformation();
 
@@ -1435,7 +1435,7 @@ namespace MivaDex.PrinterUtility
             {
                 LoadUtilityFns(GetExcludeDllName());
 
-                DisplayManubarItems();
+                DisplayMenubarItems();
 
                 DisplayUtilityFnSelection();
                 return;
@@ -1470,7 +1470,7 @@ namespace MivaDex.PrinterUtility
                         break;
                 }
 
-                DisplayManubarItems();
+                DisplayMenubarItems();
                 DisplayConnectionInformation();
                 LoadUtilityFns(GetExcludeDllName());
                 DisplayUtilityFnSelection();
@@ -1487,7 +1487,7 @@ namespace MivaDex.PrinterUtility
                     } while (response == DialogResult.Retry);
 
                 }
-                DisplayManubarItems();
+                DisplayMenubarItems();
                 DisplayConnectionInformation();
                 LoadUtilityFns(GetExcludeDllName());
                 DisplayUtilityFnSelection();
@@ -1744,7 +1744,7 @@ namespace MivaDex.PrinterUtility
             // 'No' can be returned after 'ReturnToWizard' button pushed.
         }
 
-        void DisplayManubarItems()
+        void DisplayMenubarItems()
         {
             bool supportJPOPS = false;
             bool portableSupporterFn = false;
@@ -1764,7 +1764,7 @@ namespace MivaDex.PrinterUtility
                 portableSupporterFn = true;
             }
 
-            mainForm.DisplayManubarItems(supportJPOPS, portableSupporterFn);
+            mainForm.DisplayMenubarItems(supportJPOPS, portableSupporterFn);
         }
 
         void DisplayConnectionInformation()
@@ -1866,7 +1866,7 @@ namespace MivaDex.PrinterUtility
                 controls.Add(fnSelector.Control);
             }
 
-            mainForm.DisplaySMCSPixtureBox(showinstaller);
+            mainForm.DisplaySMCSPictureBox(showinstaller);
             // メンテナンスの場合はマルチブートのところに通知を表示する
             bool displayMultiBootImageAsNotification = false;
             bool isSupportedMaintenanceMultiBootImageAsNotification = false;
@@ -1885,7 +1885,7 @@ namespace MivaDex.PrinterUtility
             {
                 if (printerUtilityFn.Display.ToString().Contains("Maintenance"))
                 {
-                    mainForm.DisplayManubarItems(false, false);
+                    mainForm.DisplayMenubarItems(false, false);
 
                     mainForm.DisplayUtilityFn(printerUtilityFn.Title, printerUtilityFn.Display);
                     return;

@@ -11,7 +11,7 @@ using MivaDex.StarIO10;
 
 namespace MivaDex.PrinterUtility
 {
-	enum PrinerInterfaceListInformation
+	enum PrinterInterfaceListInformation
 	{
 		PortC
 	}
@@ -216,17 +216,17 @@ namespace MivaDex.PrinterUtility
 			return Inquire(portName, string.Empty, new InformationParser("SerialNumber"));
 		}
 
-		public static (string Name, string Version) InquiryFrimwareInformation(string portName)
+		public static (string Name, string Version) InquiryFirmwareInformation(string portName)
 		{
 			return (Inquire(portName, string.Empty, new InformationParser("Model")), Inquire(portName, string.Empty, new InformationParser("FirmwareVersion")));
 		}
 
-		public static List<PrinerInterfaceListInformation> InquiryPrinterInterFaceList(string portName)
+		public static List<PrinterInterfaceListInformation> InquiryPrinterInterfaceList(string portName)
 		{
-			var interfaces = new List<PrinerInterfaceListInformation>();
+			var interfaces = new List<PrinterInterfaceListInformation>();
 			foreach (string name in Inquire(portName, string.Empty, new InformationParser("Interfaces")).Split(','))
 			{
-				if (Enum.TryParse(name.Trim(), out PrinerInterfaceListInformation found))
+				if (Enum.TryParse(name.Trim(), out PrinterInterfaceListInformation found))
 				{
 					interfaces.Add(found);
 				}

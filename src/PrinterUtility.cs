@@ -1,8 +1,8 @@
 namespace MivaDex.PrinterUtility
 {
     #region --- Delegate ---
-    #region RunRemoteConfigReqeustedEventHandler delegate
-    internal delegate void RunRemoteConfigReqeustedEventHandler();
+    #region RunRemoteConfigRequestedEventHandler delegate
+    internal delegate void RunRemoteConfigRequestedEventHandler();
     #endregion
 
     #endregion
