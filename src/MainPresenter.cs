@@ -240,7 +240,6 @@ namespace MivaDex.PrinterUtility
 
         MaintenanceNotificationState GetMaintenanceNotificationState()
         {
-            MaintenanceNotificationState state = MaintenanceNotificationState.None;
             if (activePrinterConnection.PrinterModel != PrinterModel.MCigmaMC310 && activePrinterConnection.PrinterModel != PrinterModel.MCigmaMC308)
             {
                 return MaintenanceNotificationState.None;
@@ -274,7 +273,7 @@ namespace MivaDex.PrinterUtility
                 }
             }
 
-            return state;
+            return MaintenanceNotificationState.None;
         }
 
         void WhenLoadConnectionRequested(string name)
@@ -517,25 +516,23 @@ namespace MivaDex.PrinterUtility
             progressDisplay.Size = new Size(200, 60);
             progressDisplay.Style = ProgressBarStyle.Marquee;
             progressDisplay.MarqueeAnimationSpeed = 20;
-            MivaDex.Helpers.Threading.Factory.I.New_Thread(LoadFormWorker).Start(progressDisplay);
+            MivaDex.Helpers.Threading.Factory.I.New_Thread(CheckConnectionWorker).Start(progressDisplay);
             progressDisplay.Show(mainForm.Window);
         }
 
-        void LoadFormWorker(object parameter)
+        void CheckConnectionWorker(object parameter)
         {
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
             try
             {
-                var res = PrinterConnection.GetStatus(activePrinterConnection.PortName);
-                StarPrinterStatus status = res;
+                StarPrinterStatus status = PrinterConnection.GetStatus(activePrinterConnection.PortName);
 
-                var res2 = PrinterConnection.InquiryProductSerialNumber(activePrinterConnection.PortName);
-                string productSerialNumber = res2;
+                string productSerialNumber = PrinterConnection.InquiryProductSerialNumber(activePrinterConnection.PortName);
 
-                var globalRes = PrinterConnection.InquiryFirmwareInformation(activePrinterConnection.PortName);
-                string printerModel = globalRes.Name;
-                string firmwareVersion = globalRes.Version;
+                var firmwareInformation = PrinterConnection.InquiryFirmwareInformation(activePrinterConnection.PortName);
+                string printerModel = firmwareInformation.Name;
+                string firmwareVersion = firmwareInformation.Version;
 
                 // find the interface (list)
                 var printInterfaceList = PrinterConnection.InquiryPrinterInterfaceList(activePrinterConnection.PortName);
@@ -563,8 +560,8 @@ namespace MivaDex.PrinterUtility
                     delegate
                     {
                         msgBoxProvider.Show(mainForm.Window,
-                        MivaDex.PrinterUtility.Properties.Resources.String_CouldNotGetDeviceStatus,
-                            MivaDex.PrinterUtility.Properties.Resources.String_MessageBoxCaption_Error,
+                        Properties.Resources.String_CouldNotGetDeviceStatus,
+                            Properties.Resources.String_MessageBoxCaption_Error,
                             MessageBoxButtons.OK,
                             MessageBoxIcon.Warning);
                     }
@@ -642,14 +639,14 @@ namespace MivaDex.PrinterUtility
 
             if (statusCapability.IsCashDrawerDrivableState)
             {
-                object devicepowerevice;
-                starPrinterStatus.Reserved.TryGetValue("ExternalDevice12Ready", out devicepowerevice);
-                if (devicepowerevice != null)
+                object devicePowerReady;
+                starPrinterStatus.Reserved.TryGetValue("ExternalDevice12Ready", out devicePowerReady);
+                if (devicePowerReady != null)
                 {
                     string statusString;
                     System.Drawing.Color statusColor;
-                    statusString = (bool)devicepowerevice ? Properties.Resources.String_DrivableReady : Properties.Resources.String_DrivableNotReady;
-                    statusColor = (bool)devicepowerevice ? System.Drawing.Color.Blue : System.Drawing.Color.Red;
+                    statusString = (bool)devicePowerReady ? Properties.Resources.String_DrivableReady : Properties.Resources.String_DrivableNotReady;
+                    statusColor = (bool)devicePowerReady ? System.Drawing.Color.Blue : System.Drawing.Color.Red;
 
                     displays.Add(new TableItem(Properties.Resources.String_DevicePowerStatus, statusString, System.Drawing.Color.Black, statusColor));
                 }
@@ -657,9 +654,7 @@ namespace MivaDex.PrinterUtility
 
             if (statusCapability.IsDriveSignalAllocationSettings)
             {
-                var star = new JsonUtil();
-                var res = star.DeserializeStarConfigurationFormat(starconfig);
-                string extDeviceStatus = res.Configurations[0].PrinterControl.ExtDeviceChannelAssign;
+                string extDeviceStatus = new JsonUtil().DeserializeStarConfigurationFormat(starconfig).Configurations[0].PrinterControl.ExtDeviceChannelAssign;
 
                 string statusString;
                 System.Drawing.Color statusColor;
@@ -1028,8 +1023,8 @@ namespace MivaDex.PrinterUtility
                     delegate
                     {
                         msgBoxProvider.Show(mainForm.Window,
-                            MivaDex.PrinterUtility.Properties.Resources.String_CouldNotPrint,
-                            MivaDex.PrinterUtility.Properties.Resources.String_MessageBoxCaption_Error,
+                            Properties.Resources.String_CouldNotPrint,
+                            Properties.Resources.String_MessageBoxCaption_Error,
                             MessageBoxButtons.OK,
                             MessageBoxIcon.Warning);
                     }
@@ -1109,11 +1104,11 @@ namespace MivaDex.PrinterUtility
             }
             else
             {
-                msg += "\n\n" + MivaDex.PrinterUtility.Properties.Resources.String_Cover + " : " + (status.CoverOpen ? Properties.Resources.String_Open : Properties.Resources.String_Closed);
-                msg += "\n" + MivaDex.PrinterUtility.Properties.Resources.String_Paper + " : " +
-                    (status.PaperEmpty ? MivaDex.PrinterUtility.Properties.Resources.String_Empty : 
-                    status.PaperNearEmpty ? MivaDex.PrinterUtility.Properties.Resources.String_NearEmpty :
-                    MivaDex.PrinterUtility.Properties.Resources.String_Ready);
+                msg += "\n\n" + Properties.Resources.String_Cover + " : " + (status.CoverOpen ? Properties.Resources.String_Open : Properties.Resources.String_Closed);
+                msg += "\n" + Properties.Resources.String_Paper + " : " +
+                    (status.PaperEmpty ? Properties.Resources.String_Empty : 
+                    status.PaperNearEmpty ? Properties.Resources.String_NearEmpty :
+                    Properties.Resources.String_Ready);
 
                 if (activePrinterConnection.PrinterModel == PrinterModel.MCigmaMC310)
                 {
