@@ -30,22 +30,20 @@ namespace MivaDex.PrinterUtility
 
         private void BringWindowToFront()
         {
-            IPAddress ipAd = IPAddress.Parse("127.0.0.1");
-
-            TcpListener myList = new TcpListener(ipAd, 20801);
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 20801);
 
 
-            myList.Start();
+            listener.Start();
 
             while (true)
             {
-                Socket sock = myList.AcceptSocket();
+                Socket sock = listener.AcceptSocket();
                 try
                 {
                     NetworkStream stream = new NetworkStream(sock);
-                    StreamReader sr = new StreamReader(stream);
-                    string toShowString = sr.ReadLine();
-                    if (toShowString != null && toShowString.ToUpper() == "SHOW")
+                    StreamReader reader = new StreamReader(stream);
+                    string request = reader.ReadLine();
+                    if (request != null && request.ToUpper() == "SHOW")
                     {
                         toShow.BringFront();
 
@@ -73,13 +71,13 @@ namespace MivaDex.PrinterUtility
 
 
             //---data to send to the server---
-            TcpClient tcpclnt = new TcpClient("localHost", 20801);
+            TcpClient client = new TcpClient("localHost", 20801);
 
-            NetworkStream stream = tcpclnt.GetStream();
-            StreamWriter data = new StreamWriter(stream);
-            data.WriteLine("show");
-            data.Flush();
-            tcpclnt.Close();
+            NetworkStream stream = client.GetStream();
+            StreamWriter writer = new StreamWriter(stream);
+            writer.WriteLine("show");
+            writer.Flush();
+            client.Close();
 
         }
 
