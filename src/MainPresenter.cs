@@ -673,39 +673,39 @@ namespace MivaDex.PrinterUtility
 
             if (statusCapability.IsCashDrawerOpenCloseStatus)
             {
-                bool connectionstatusBool = false;
+                bool isOpen = false;
                 if (isChannel)
                 {
-                    connectionstatusBool = starPrinterStatus.Detail.Drawer1OpenCloseSignal.Value && starPrinterStatus.Detail.Drawer3OpenCloseSignal.Value;
+                    isOpen = starPrinterStatus.Detail.Drawer1OpenCloseSignal.Value && starPrinterStatus.Detail.Drawer3OpenCloseSignal.Value;
                 }
                 else
                 {
-                    connectionstatusBool = starPrinterStatus.Detail.Drawer1OpenCloseSignal.Value && starPrinterStatus.Detail.Drawer2OpenCloseSignal.Value;
+                    isOpen = starPrinterStatus.Detail.Drawer1OpenCloseSignal.Value && starPrinterStatus.Detail.Drawer2OpenCloseSignal.Value;
                 }
 
                 string statusString;
                 System.Drawing.Color statusColor;
-                statusString = connectionstatusBool ? Properties.Resources.String_Open : Properties.Resources.String_Closed;
-                statusColor = connectionstatusBool ? System.Drawing.Color.Red : System.Drawing.Color.Blue;
+                statusString = isOpen ? Properties.Resources.String_Open : Properties.Resources.String_Closed;
+                statusColor = isOpen ? System.Drawing.Color.Red : System.Drawing.Color.Blue;
 
                 displays.Add(new TableItem(Properties.Resources.String_CashDrawerOpenCloseSignal, statusString, System.Drawing.Color.Black, statusColor));
             }
 
             if (statusCapability.IsCashDrawerOpenCloseMethod)
             {
-                bool connectionsettingBool = false;
+                bool isOpenedByHand = false;
                 if (isChannel)
                 {
-                    connectionsettingBool = starPrinterStatus.Detail.Drawer1OpenedMethod == DrawerOpenedMethod.ByHand && starPrinterStatus.Detail.Drawer3OpenedMethod == DrawerOpenedMethod.ByHand;
+                    isOpenedByHand = starPrinterStatus.Detail.Drawer1OpenedMethod == DrawerOpenedMethod.ByHand && starPrinterStatus.Detail.Drawer3OpenedMethod == DrawerOpenedMethod.ByHand;
                 }
                 else
                 {
-                    connectionsettingBool = starPrinterStatus.Detail.Drawer1OpenedMethod == DrawerOpenedMethod.ByHand && starPrinterStatus.Detail.Drawer2OpenedMethod == DrawerOpenedMethod.ByHand;
+                    isOpenedByHand = starPrinterStatus.Detail.Drawer1OpenedMethod == DrawerOpenedMethod.ByHand && starPrinterStatus.Detail.Drawer2OpenedMethod == DrawerOpenedMethod.ByHand;
                 }
 
                 string statusString;
                 //ByCommand: false ,  ByHand : true 
-                statusString = connectionsettingBool ? Properties.Resources.String_ByHand : Properties.Resources.String_ByCommand;
+                statusString = isOpenedByHand ? Properties.Resources.String_ByHand : Properties.Resources.String_ByCommand;
 
                 displays.Add(new TableItem(Properties.Resources.String_CashDrawerOpenCloseMethod, statusString, System.Drawing.Color.Black, System.Drawing.Color.Blue));
             }
@@ -740,39 +740,39 @@ namespace MivaDex.PrinterUtility
 
             if (statusCapability.IsExternalDeviceOpenCloseStatus)
             {
-                bool connectionstatusBool = false;
+                bool isOpen = false;
                 if (isChannel)
                 {
-                    connectionstatusBool = starPrinterStatus.Detail.Drawer2OpenCloseSignal.Value && starPrinterStatus.Detail.Drawer4OpenCloseSignal.Value;
+                    isOpen = starPrinterStatus.Detail.Drawer2OpenCloseSignal.Value && starPrinterStatus.Detail.Drawer4OpenCloseSignal.Value;
                 }
                 else
                 {
-                    connectionstatusBool = starPrinterStatus.Detail.Drawer3OpenCloseSignal.Value && starPrinterStatus.Detail.Drawer4OpenCloseSignal.Value;
+                    isOpen = starPrinterStatus.Detail.Drawer3OpenCloseSignal.Value && starPrinterStatus.Detail.Drawer4OpenCloseSignal.Value;
                 }
 
                 string statusString;
                 System.Drawing.Color statusColor;
-                statusString = connectionstatusBool ? Properties.Resources.String_Open : Properties.Resources.String_Closed;
-                statusColor = connectionstatusBool ? System.Drawing.Color.Red : System.Drawing.Color.Blue;
+                statusString = isOpen ? Properties.Resources.String_Open : Properties.Resources.String_Closed;
+                statusColor = isOpen ? System.Drawing.Color.Red : System.Drawing.Color.Blue;
 
                 displays.Add(new TableItem(Properties.Resources.String_ExternalDeviceOpenCloseSignal, statusString, System.Drawing.Color.Black, statusColor));
             }
 
             if (statusCapability.IsExternalDeviceOpenCloseMethod)
             {
-                bool connectionsettingBool = false;
+                bool isOpenedByHand = false;
                 if (isChannel)
                 {
-                    connectionsettingBool = starPrinterStatus.Detail.Drawer2OpenedMethod == DrawerOpenedMethod.ByHand && starPrinterStatus.Detail.Drawer4OpenedMethod == DrawerOpenedMethod.ByHand;
+                    isOpenedByHand = starPrinterStatus.Detail.Drawer2OpenedMethod == DrawerOpenedMethod.ByHand && starPrinterStatus.Detail.Drawer4OpenedMethod == DrawerOpenedMethod.ByHand;
                 }
                 else
                 {
-                    connectionsettingBool = starPrinterStatus.Detail.Drawer3OpenedMethod == DrawerOpenedMethod.ByHand && starPrinterStatus.Detail.Drawer4OpenedMethod == DrawerOpenedMethod.ByHand;
+                    isOpenedByHand = starPrinterStatus.Detail.Drawer3OpenedMethod == DrawerOpenedMethod.ByHand && starPrinterStatus.Detail.Drawer4OpenedMethod == DrawerOpenedMethod.ByHand;
                 }
 
                 string statusString;
                 //ByCommand: false ,  ByHand : true 
-                statusString = connectionsettingBool ? Properties.Resources.String_ByHand : Properties.Resources.String_ByCommand;
+                statusString = isOpenedByHand ? Properties.Resources.String_ByHand : Properties.Resources.String_ByCommand;
 
                 displays.Add(new TableItem(Properties.Resources.String_CashDrawerOpenCloseMethod, statusString, System.Drawing.Color.Black, System.Drawing.Color.Blue));
 
@@ -2232,8 +2232,8 @@ namespace MivaDex.PrinterUtility
                     return false;
                 }
 
-                int postionOfDot = firmwareString.LastIndexOf('.');
-                firmwareVersion = firmwareString.Substring(postionOfDot - 1);
+                int positionOfDot = firmwareString.LastIndexOf('.');
+                firmwareVersion = firmwareString.Substring(positionOfDot - 1);
             }
             else
             {
